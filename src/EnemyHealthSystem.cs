@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Enemy health with the base behaviour unchanged.
+/// </summary>
+public class EnemyHealthSystem : HealthSystem
+{
+}

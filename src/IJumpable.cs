@@ -1,0 +1,7 @@
+/// <summary>
+/// Objects that can be made to jump.
+/// </summary>
+public interface IJumpable
+{
+    public void Jump();
+}
