@@ -26,7 +26,7 @@ public abstract class AView : MonoBehaviour
     /// <summary>
     /// Activate first, since GetComponentInChildren skips inactive objects.
     /// </summary>
-    public virtual void DoShow(object args)
+    public virtual void DoShow(object args = null)
     {
         gameObject.SetActive(true);
         UpdateCurrentlySelectedGameObject();

@@ -44,7 +44,7 @@ public static class AudioExtension
     /// <summary>
     /// Volume and pitch are drawn uniformly around 1; the defaults give 0.95 to 1.05.
     /// </summary>
-    public static void PlaySoundAtPointRandomized(AudioClip clip, AudioMixerGroup mixer, Vector3 position, float volumeRange = 0.05f, float pitchRange = 0.05f, float maxDistance = 40.0f, float spatialBlend = 1.0f)
+    public static void PlaySoundAtPointRandomized(this AudioClip clip, AudioMixerGroup mixer, Vector3 position, float volumeRange = 0.05f, float pitchRange = 0.05f, float maxDistance = 40.0f, float spatialBlend = 1.0f)
     {
         var volume = Random.Range(1f - volumeRange, 1f + volumeRange);
         var pitch = Random.Range(1f - pitchRange, 1f + pitchRange);

@@ -1,10 +1,15 @@
 using UnityEngine;
 
+/// <summary>
+/// Kinds of damage a hit can deal.
+/// </summary>
 public enum DamageType
 {
     Normal,
     Unblockable,
-    UnblockableDodgeable
+    UnblockableDodgeable,
+    Pure,
+    Divine
 }
 
 public static class DamageTypeExtensions

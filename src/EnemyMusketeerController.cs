@@ -123,8 +123,8 @@ class EnemyMusketeerController : EnemyRangedBase
             HealthSystem playerHealth = attackRay.collider.GetComponentInParent<HealthSystem>();
             if (playerHealth != null)
             {
-                // Unblockable shots are sent as Environment damage instead of Normal.
-                hitPlayer = playerHealth.DealDamage(1, _isBlockableShot ? DamageType.Normal : DamageType.Environment);
+                // Unblockable shots are sent as UnblockableDodgeable damage, which a dash dodges.
+                hitPlayer = playerHealth.DealDamage(1, _isBlockableShot ? DamageType.Normal : DamageType.UnblockableDodgeable);
             }
         }
 

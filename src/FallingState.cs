@@ -92,7 +92,8 @@ public class FallingState : IMoveState
             if (player.moveAction.action.WasPressedThisFrame() || this.lastYInput >= 0) {
             fastFallStarted = true;
             }
-        player.HandleMovespeedUpdateFreemove(movementInput, out var _, false);
+        bool keepMomentum = false;
+        player.HandleMovespeedUpdateFreemove(movementInput, ref keepMomentum, false);
 
         // Fall speed grows with time in the air until it is capped at maxFallSpeedFactor.
         player.gravitationalVelocity = -player.gravitationalForce * Mathf.Min(player.maxFallSpeedFactor, player.fallDurationInfluence * currentFallDuration + player.initialFallCoef) * Vector2.up;

@@ -145,7 +145,7 @@ public class JumpingState : IMoveState
                 movementInput = Vector2.zero;
         }
 
-        player.HandleMovespeedUpdateFreemove(movementInput, out keepMomentum, true);
+        player.HandleMovespeedUpdateFreemove(movementInput, ref keepMomentum, true);
 
         // The +0.3 keeps upward force above zero near the end; e.g. with max 0.5 and 0.2 left the
         // factor is 1.0.

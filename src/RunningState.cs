@@ -89,7 +89,8 @@ public class RunningState : IMoveState, IJumpable, ICarriesNormal
 
         // Only full-speed ground (coefficient near 1) is passed as unrestricted to the speed
         // update.
-        player.HandleMovespeedUpdateFreemove(movementInput, out bool _, speedMod>0.99);
+        bool keepMomentum = false;
+        player.HandleMovespeedUpdateFreemove(movementInput, ref keepMomentum, speedMod>0.99);
 
         // Gravity is zeroed while running; the small downward push keeps contact instead.
         player.gravitationalVelocity = Vector2.zero;
