@@ -80,6 +80,8 @@ class EnemyMusketeerController : EnemyRangedBase
 
     private void HandleAnimationEvent(TrackEntry trackEntry, Spine.Event e)
     {
+        if (e.Data.Name == reloadEvent)
+            PlayReloadAudio();
     }
 
     protected void PlayLockOnAudio()

@@ -21,6 +21,12 @@ public class Level : MonoBehaviour
         UIManager.GetView<LevelSelectionView>().UpdateLevelPB(LevelName, newBestTime, changeMedal);
     }
 
+    void Awake()
+    {
+        medalSystem = GetComponentInChildren<MedalSystem>();
+        levelObjectives = GetComponentInChildren<LevelObjectives>();
+    }
+
     void Start()
     {
     }

@@ -1,6 +1,6 @@
-// A plain stand-in for Unity 6's 2D physics: boxes (turned by the z rotation) and circles, rays and
-// overlap queries, bodies that move by their velocity and are pushed out of solid colliders, and the
-// trigger and collision messages.
+// A plain stand-in for Unity 6's 2D physics: boxes (turned by the z rotation), circles and capsules,
+// rays and overlap queries, bodies that move by their velocity and are pushed out of solid colliders,
+// and the trigger and collision messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +84,11 @@ namespace UnityEngine
         /// The world shape: the offset through the transform, the size by the absolute scale of the
         /// object and its parents.
         /// </summary>
+        /// <summary>
+        /// The shapes whose union is the collider (a capsule is three).
+        /// </summary>
+        internal virtual Shape[] Shapes() => new[] { Shape() };
+
         internal Shape Shape()
         {
             var scale = new Vector2(1f, 1f);
@@ -110,7 +115,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A capsule, treated as its box.
+    /// A capsule: its box with the ends rounded, so it can stand on a slope.
     /// </summary>
     public class CapsuleCollider2D : Collider2D
     {
@@ -122,6 +127,20 @@ namespace UnityEngine
         public Vector2 size => capsuleSize;
 
         internal override Vector2 BoxSize => capsuleSize;
+
+        /// <summary>
+        /// A stadium: the box between the end centres and a circle at each end.
+        /// </summary>
+        internal override Shape[] Shapes()
+        {
+            var s = Shape();
+            bool tall = s.h.y >= s.h.x;
+            float r = tall ? s.h.x : s.h.y;
+            var axis = (tall ? s.v : s.u) * ((tall ? s.h.y : s.h.x) - r);
+            var middle = s;
+            middle.h = tall ? new Vector2(r, s.h.y - r) : new Vector2(s.h.x - r, r);
+            return new[] { middle, new Shape { c = s.c + axis, r = r, circle = true }, new Shape { c = s.c - axis, r = r, circle = true } };
+        }
     }
 
     internal class CircleCollider2D : Collider2D
@@ -181,9 +200,9 @@ namespace UnityEngine
             var best = new RaycastHit2D { distance = float.PositiveInfinity };
             foreach (var c in Colliders(layerMask))
             {
-                var s = c.Shape();
-                if ((s.c - origin).magnitude - s.Bound <= distance && Ray(s, origin, d, out var t, out var n) && t <= distance && t < best.distance)
-                    best = new RaycastHit2D { point = origin + d * t, normal = n, distance = t, fraction = distance > 0f ? t / distance : 0f, collider = c };
+                foreach (var s in c.Shapes())
+                    if ((s.c - origin).magnitude - s.Bound <= distance && Ray(s, origin, d, out var t, out var n) && t <= distance && t < best.distance)
+                        best = new RaycastHit2D { point = origin + d * t, normal = n, distance = t, fraction = distance > 0f ? t / distance : 0f, collider = c };
             }
             return best.collider != null ? best : default;
         }
@@ -194,7 +213,7 @@ namespace UnityEngine
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
         {
             var query = new Shape { c = point, r = radius, circle = true };
-            return Colliders(layerMask).Where(c => Depth(query, c.Shape(), out _) >= 0f).ToArray();
+            return Colliders(layerMask).Where(c => c.Shapes().Any(s => Depth(query, s, out _) >= 0f)).ToArray();
         }
 
         /// <summary>
@@ -277,12 +296,12 @@ namespace UnityEngine
             {
                 rb.transform.position += (Vector3)(rb.linearVelocity * deltaTime);
                 var own = colliders.Where(c => owners[c] == rb && !c.isTrigger).ToList();
-                var others = colliders.Where(c => owners[c] != rb && !c.isTrigger).Select(c => (c, s: c.Shape())).ToList();
+                var others = colliders.Where(c => owners[c] != rb && !c.isTrigger).SelectMany(c => c.Shapes().Select(s => (c, s))).ToList();
                 for (int i = 0; i < 8; i++)
                 {
                     float deepest = 0f;
                     var push = Vector2.zero;
-                    foreach (var (a, sa) in own.Select(a => (a, a.Shape())))
+                    foreach (var (a, sa) in own.SelectMany(a => a.Shapes().Select(s => (a, s))))
                         foreach (var (b, sb) in others)
                         {
                             float depth = Depth(sa, sb, out var n);
@@ -297,11 +316,11 @@ namespace UnityEngine
                     if (into < 0f) rb.linearVelocity -= push * into;
                 }
             }
-            var shapes = colliders.ToDictionary(c => c, c => c.Shape());
+            var shapes = colliders.ToDictionary(c => c, c => c.Shapes());
             var triggers = new HashSet<(Collider2D, Collider2D)>();
             foreach (var a in colliders.Where(c => owners[c] != null))
                 foreach (var b in colliders)
-                    if ((a.isTrigger || b.isTrigger) && owners[a] != owners[b] && Depth(shapes[a], shapes[b], out _) > 0f)
+                    if ((a.isTrigger || b.isTrigger) && owners[a] != owners[b] && shapes[a].Any(sa => shapes[b].Any(sb => Depth(sa, sb, out _) > 0f)))
                         triggers.Add(Key(a, b));
             foreach (var (a, b) in contacts.Except(_contacts))
             {

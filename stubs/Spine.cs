@@ -129,7 +129,7 @@ namespace Spine
                 Pass(entry, d, from, to, () => Complete?.Invoke(entry));
                 if (!_tracks.TryGetValue(index, out var now) || now != list || list.Count < 2) continue;
                 var next = list[1];
-                if (entry.time < (next.delay > 0f ? next.delay : d + next.delay)) continue;
+                if (entry.time <= (next.delay > 0f ? next.delay : d + next.delay)) continue;
                 list.RemoveAt(0);
                 if (next.Animation == Empty) _tracks.Remove(index);
             }

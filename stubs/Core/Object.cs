@@ -196,7 +196,7 @@ namespace UnityEngine
         {
             foreach (var go in Engine.Subtree(gameObject_))
             {
-                if (!go.activeInHierarchy) continue;
+                if (go != gameObject_ && !go.activeInHierarchy) continue;
                 foreach (var c in go.components)
                     if (c is T t && !c.destroyed) return t;
             }

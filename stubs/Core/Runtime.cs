@@ -240,7 +240,17 @@ namespace UnityEngine.SceneManagement
                 Engine.building--;
             }
             Engine.WakeAll(Engine.roots.Except(before).ToList());
-            sceneLoaded?.Invoke(_active, LoadSceneMode.Single);
+            foreach (var handler in sceneLoaded?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try
+                {
+                    ((UnityAction<Scene, LoadSceneMode>)handler)(_active, LoadSceneMode.Single);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine($"Exception in sceneLoaded: {e}");
+                }
+            }
         }
 
         internal static void Reset()

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Each test starts from an empty stand-in with its own save folder; Boot starts the game as
+    /// example/ does, and Run types example/ commands.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string DataPath = Directory.CreateTempSubdirectory("ninja").FullName;
+
+        protected GameTest()
+        {
+            Host.Reset(DataPath);
+        }
+
+        protected void Boot() => Program.Start(DataPath);
+
+        protected static void Run(params string[] lines)
+        {
+            foreach (var line in lines) Program.Run(line);
+        }
+
+        /// <summary>
+        /// The names of the views shown now.
+        /// </summary>
+        protected static string[] Shown() => Engine.Live<AView>().Select(v => v.name).ToArray();
+
+        protected void SaveBestTime(string level, float time) =>
+            File.WriteAllText(Path.Combine(DataPath, "levelTimes.json"),
+                $"{{\"bestTimes\":[{{\"levelName\":\"{level}\",\"time\":{time}}}]}}");
+
+        public void Dispose()
+        {
+            Host.Reset(DataPath);
+            Directory.Delete(DataPath, true);
+        }
+    }
+}
