@@ -134,6 +134,7 @@ namespace Example
         internal static void Show()
         {
             Console.WriteLine($"-- scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}, time scale {Time.timeScale}, cursor {(Cursor.visible ? "shown" : "hidden")}");
+            Console.WriteLine($"-- mixer dB: master {Assets.Mixer.GetFloat("MasterVolume"):0.##}, sfx {Assets.Mixer.GetFloat("SFXVolume"):0.##}, music {Assets.Mixer.GetFloat("MusicVolume"):0.##}");
             foreach (var view in Engine.Live<AView>())
             {
                 Console.WriteLine($"[{view.name}]");
