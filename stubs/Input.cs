@@ -96,7 +96,7 @@ namespace UnityEngine.InputSystem
 
         internal InputAction(string name) => this.name = name;
 
-        public InputControl activeControl => device ?? Keyboard.current;
+        public InputControl activeControl => pressed ? device ?? Keyboard.current : null;
 
         public bool triggered => WasPressedThisFrame();
 

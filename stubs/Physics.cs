@@ -287,6 +287,19 @@ namespace UnityEngine
         private static (Collider2D, Collider2D) Key(Collider2D a, Collider2D b) =>
             RuntimeHelpers.GetHashCode(a) <= RuntimeHelpers.GetHashCode(b) ? (a, b) : (b, a);
 
+        private static readonly HashSet<(int, int)> IgnoredLayers = new();
+
+        /// <summary>
+        /// Host: the project's layer collision matrix; colliders on the two layers never touch.
+        /// </summary>
+        internal static void IgnoreLayerCollision(int layer1, int layer2)
+        {
+            IgnoredLayers.Add((layer1, layer2));
+            IgnoredLayers.Add((layer2, layer1));
+        }
+
+        private static bool Touch(Collider2D a, Collider2D b) => !IgnoredLayers.Contains((a.gameObject.layer, b.gameObject.layer));
+
         static partial void Step(float deltaTime)
         {
             var colliders = Engine.Live<Collider2D>().Where(c => c.enabled).ToList();
@@ -302,7 +315,7 @@ namespace UnityEngine
                     float deepest = 0f;
                     var push = Vector2.zero;
                     foreach (var (a, sa) in own.SelectMany(a => a.Shapes().Select(s => (a, s))))
-                        foreach (var (b, sb) in others)
+                        foreach (var (b, sb) in others.Where(o => Touch(a, o.c)))
                         {
                             float depth = Depth(sa, sb, out var n);
                             if (depth > -Skin) contacts.Add(Key(a, b));
@@ -320,7 +333,7 @@ namespace UnityEngine
             var triggers = new HashSet<(Collider2D, Collider2D)>();
             foreach (var a in colliders.Where(c => owners[c] != null))
                 foreach (var b in colliders)
-                    if ((a.isTrigger || b.isTrigger) && owners[a] != owners[b] && shapes[a].Any(sa => shapes[b].Any(sb => Depth(sa, sb, out _) > 0f)))
+                    if ((a.isTrigger || b.isTrigger) && owners[a] != owners[b] && Touch(a, b) && shapes[a].Any(sa => shapes[b].Any(sb => Depth(sa, sb, out _) > 0f)))
                         triggers.Add(Key(a, b));
             foreach (var (a, b) in contacts.Except(_contacts))
             {

@@ -86,7 +86,8 @@ namespace UnityEngine.EventSystems
     }
 
     /// <summary>
-    /// The scene's selection; current is the one enabled last, none once it is disabled.
+    /// The scene's selection; current is the first one enabled (a later duplicate does not take
+    /// over), none once it is disabled.
     /// </summary>
     public class EventSystem : Behaviour
     {
@@ -96,11 +97,14 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject => _selected;
 
-        private void OnEnable() => current = this;
+        private void OnEnable()
+        {
+            if (current == null) current = this;
+        }
 
         private void OnDisable()
         {
-            if (current == this) current = null;
+            if (current == this) current = Engine.Live<EventSystem>().FirstOrDefault(e => e != this && e.isActiveAndEnabled);
         }
 
         public void SetSelectedGameObject(GameObject selected) => Select(selected, new BaseEventData());

@@ -186,13 +186,22 @@ namespace UnityEngine
             EndOfFrame();
         }
 
+        /// <summary>
+        /// Destroys that the new scene's Awake calls ask for happen in this frame too.
+        /// </summary>
         internal static void EndOfFrame()
+        {
+            DestroyDue();
+            SceneManager.LoadPending();
+            DestroyDue();
+            if (quitRequested) QuitNow();
+        }
+
+        private static void DestroyDue()
         {
             var due = pendingDestroys.Where(p => p.at <= Time.time).ToList();
             pendingDestroys.RemoveAll(p => p.at <= Time.time);
             foreach (var (obj, _) in due) DestroyNow(obj);
-            SceneManager.LoadPending();
-            if (quitRequested) QuitNow();
         }
 
         internal static void QuitNow()
