@@ -248,11 +248,10 @@ public class EnemyGuard : EnemyBase
         reachedPatrolBounds = distanceLeft <= stepSize;
         if (distanceLeft <= 0)
             return 0;
-        if (step.x != 0 && distanceLeft < step.x)
+        if (step.x != 0 && distanceLeft < Mathf.Abs(step.x))
         {
-            // Shortens a rightward step so it stops exactly on the bound. Leftward steps have
-            // negative x, so this never triggers for them.
-            step *= (distanceLeft / step.x);
+            // Shortens the step so it stops exactly on the bound.
+            step *= (distanceLeft / Mathf.Abs(step.x));
         }
         transform.position += step;
         return step.magnitude;
