@@ -12,7 +12,7 @@ namespace Example
     /// </summary>
     internal static class Assets
     {
-        internal const int PlatformsLayer = 3, PlayerLayer = 6, EnemyLayer = 7, KillZoneLayer = 17;
+        internal const int PlatformsLayer = 3, PlayerLayer = 6, EnemyLayer = 7, WindLayer = 8, MouseLayer = 9, KillZoneLayer = 17;
 
         internal static readonly Dictionary<string, InputActionReference> Actions = new();
         private static readonly Dictionary<string, Sprite> Sprites = new();
@@ -44,7 +44,11 @@ namespace Example
             LayerMask.SetName(PlatformsLayer, "Platforms");
             LayerMask.SetName(PlayerLayer, "Player");
             LayerMask.SetName(EnemyLayer, "Enemy");
+            LayerMask.SetName(WindLayer, "Wind");
+            LayerMask.SetName(MouseLayer, "Mouse");
             LayerMask.SetName(KillZoneLayer, "KillZone");
+            for (int layer = 0; layer < 32; layer++)
+                if (layer != WindLayer) Physics2D.IgnoreLayerCollision(MouseLayer, layer);
 
             Actions.Clear();
             foreach (var name in new[] { "Move", "Jump", "Dash", "Attack", "Block", "Throw", "Aim", "ToggleFlick", "Pause", "Restart", "Cancel", "Navigate" })

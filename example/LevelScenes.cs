@@ -21,8 +21,8 @@ namespace Example
     {
         /// <summary>
         /// Level 1: walking right from the start passes grass, a target, loot, more grass with a wind test
-        /// object, a shuriken pickup and reaches the destination; the ranged enemies stand beyond it. Left
-        /// of the start lie a ceiling, spikes (the kill zone), the guard, a slope up to a plateau and a wall.
+        /// object, a shuriken pickup and reaches the destination. Left of the start lie a ceiling, spikes
+        /// (the kill zone), the guard, a slope up to a plateau with the archer and the musketeer, and a wall.
         /// </summary>
         internal static void BuildLevel1()
         {
@@ -32,7 +32,6 @@ namespace Example
             Slope(new Vector2(-34f, 3.64f), new Vector2(-23f, -0.36f));
             Box("Ceiling", new Vector2(-6.5f, 3.7f), new Vector2(5f, 1f));
             KillZone(new Vector2(-12f, 0.25f), new Vector2(1f, 0.5f));
-            Box("Ledge", new Vector2(54f, 2.5f), new Vector2(4f, 1f));
 
             var player = Player(new Vector3(0f, 1f, 0f));
             MainCamera(player.transform);
@@ -40,8 +39,8 @@ namespace Example
             Parallax("Near trees", new Vector3(0f, 2f, 10f), 0.4f, true);
 
             var guard = Guard(new Vector3(-19f, 1f, 0f), 3f, 3f);
-            Archer(new Vector3(48f, 1f, 0f), false);
-            Musketeer(new Vector3(54f, 4f, 0f), false, true);
+            Archer(new Vector3(-40f, 4.64f, 0f), true);
+            Musketeer(new Vector3(-44f, 4.64f, 0f), true, true);
 
             Host.Add<WindManager>(new GameObject("Wind manager"));
             Grass(new Vector2(4f, 0.5f), new Vector2(3f, 1f));
@@ -163,7 +162,7 @@ namespace Example
             Host.Add<PlayerCombatController>(player, ("_onHitInvincibilityDuration", 1.5f), ("_spriteForInvincibilityAlpha", sprite),
                 ("_invincibilityAlphaRatio", 0.3f), ("_blinkingCooldown", 0.1f), ("_enemyLayer", Assets.Mask("Enemy")), ("_sfxMixerGroup", Assets.Sfx),
                 ("_attackMontage", Montage("Attack montage", 1, (attack, Grounded(true)), (attackAir, null))),
-                ("_blockMontage", Montage("Block montage", 2, (block, null))),
+                ("_blockMontage", Montage("Block montage", 1, (block, null))),
                 ("shurikenThrowMontage", Montage("Throw montage", 0, (toss, Grounded(true)), (tossAir, Grounded(false)))),
                 ("_attackAction", Assets.Action("Attack")), ("_attackPoint", attackPoint.transform), ("_attackRadius", 0.9f),
                 ("_globalAttackCooldown", 0.3f), ("_attackCooldown", 0.5f), ("AttackSounds", Assets.Clips("Swing 1", "Swing 2")),
@@ -187,6 +186,7 @@ namespace Example
             go.transform.localPosition = new Vector3(0f, 2f, -10f);
             Host.Add<Camera>(go, ("orthographicSize", 6f));
             var mouse = Host.Child(go, "Mouse wind");
+            mouse.layer = Assets.MouseLayer;
             Host.Add<Rigidbody2D>(mouse);
             Host.Add<CircleCollider2D>(mouse, ("radius", 0.3f), ("isTrigger", true));
             Host.Add<MouseWindInfluence>(mouse);
@@ -307,7 +307,7 @@ namespace Example
         /// </summary>
         internal static GameObject Grass(Vector2 center, Vector2 size)
         {
-            var go = new GameObject("Grass");
+            var go = new GameObject("Grass") { layer = Assets.WindLayer };
             go.transform.position = center;
             Host.Add<BoxCollider2D>(go, ("size", size), ("isTrigger", true));
             Sprited(go, "Grass");

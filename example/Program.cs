@@ -159,6 +159,7 @@ namespace Example
             var line = $"{indent}{go.name} {(Vector2)go.transform.position}";
             var sprite = go.GetComponent<SpriteRenderer>();
             if (sprite != null) line += $" sprite {sprite.sprite?.name}{Colour(sprite.color)}";
+            if (go.GetComponent<Wind.WindController>() != null) line += $" wind {sprite.material.GetFloat(Shader.PropertyToID("_ExternalInfluence")):0.###}";
             var health = go.GetComponent<HealthSystem>();
             if (health != null) line += $" health {health.Health}/{health.MaxHealth}";
             var movement = go.GetComponent<PlayerMovementController>();
@@ -167,9 +168,11 @@ namespace Example
             if (animator != null) line += " bools " + string.Join(",", animator.Bools.Where(b => b.Value).Select(b => b.Key));
             var skeleton = go.GetComponent<Spine.Unity.SkeletonAnimation>();
             if (skeleton != null) line += " anim " + string.Join(",", skeleton.AnimationState.Playing.Values);
+            var lineRenderer = go.GetComponent<LineRenderer>();
+            if (lineRenderer != null && lineRenderer.enabled) line += $" line {string.Join(" ", lineRenderer.positions.Select(p => (Vector2)p))}{Colour(lineRenderer.startColor)}";
             Console.WriteLine(line);
             foreach (Transform child in go.transform)
-                if (child.gameObject.activeInHierarchy && child.gameObject.components.Count > 1)
+                if (child.gameObject.activeInHierarchy && (child.gameObject.components.Count > 1 || child.childCount > 0))
                     ShowObject(child.gameObject, indent + "  ");
         }
     }
