@@ -249,11 +249,6 @@ namespace UnityEngine.InputSystem
         public static Joystick current { get; internal set; }
 
         public StickControl stick { get; }
-
-        /// <summary>
-        /// Host: connects a joystick.
-        /// </summary>
-        internal static Joystick Connect() => current = new Joystick();
     }
 }
 

@@ -247,13 +247,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random _rng = new();
-
-        /// <summary>Host: seeds the generator so a run repeats.</summary>
-        internal static int seed
-        {
-            set => _rng = new System.Random(value);
-        }
+        private static readonly System.Random _rng = new();
 
         public static float Range(float minInclusive, float maxInclusive) =>
             minInclusive + (maxInclusive - minInclusive) * (float)(_rng.Next(int.MaxValue) / (double)(int.MaxValue - 1));

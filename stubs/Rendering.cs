@@ -172,11 +172,6 @@ namespace UnityEngine.VFX
         public void Play() => _aliveUntil = Time.time + 1f;
 
         public void SetVector3(string name, Vector3 v) => _vectors[name] = v;
-
-        /// <summary>
-        /// Host: the value last set for the property (zero when never set).
-        /// </summary>
-        internal Vector3 GetVector3(string name) => _vectors.GetValueOrDefault(name);
     }
 }
 

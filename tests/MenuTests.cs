@@ -124,6 +124,12 @@ namespace Tests
 
             Run("select MasterVolume");
             Assert.Equal("Handle selected", Engine.Live<Image>().First(i => i.name == "Handle").sprite.name);
+            var music = Engine.Live<Slider>().Last();
+            var musicHandle = music.GetComponentsInChildren<Image>().First(i => i.name == "Handle");
+            EventSystem.current.Hover(music.gameObject);
+            Assert.Equal("Handle selected", musicHandle.sprite.name);
+            EventSystem.current.Hover(null);
+            Assert.Equal("Handle", musicHandle.sprite.name);
 
             Run("tap Cancel", "wait 1", "click Start", "click Rooftops", "mouse 50 50", "wait 1");
             Assert.Equal("LevelButton (Clone)", EventSystem.current.currentSelectedGameObject.name);

@@ -46,8 +46,6 @@ namespace UnityEngine
             return Messages[(type, name, args)] = found;
         }
 
-        internal static bool Has(Component c, string name) => Find(c.GetType(), name, 0) != null;
-
         /// <summary>
         /// Calls the message on the component if it declares it; an exception is logged, as Unity does.
         /// </summary>
