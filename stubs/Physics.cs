@@ -81,14 +81,14 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The world shape: the offset through the transform, the size by the absolute scale of the
-        /// object and its parents.
-        /// </summary>
-        /// <summary>
         /// The shapes whose union is the collider (a capsule is three).
         /// </summary>
         internal virtual Shape[] Shapes() => new[] { Shape() };
 
+        /// <summary>
+        /// The world shape: the offset through the transform, the size by the absolute scale of the
+        /// object and its parents.
+        /// </summary>
         internal Shape Shape()
         {
             var scale = new Vector2(1f, 1f);

@@ -24,11 +24,8 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, float> _floats = new();
-        internal readonly Shader shader;
-
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
 
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
