@@ -54,19 +54,20 @@ namespace Example
             if (words.Length == 0 || words[0].StartsWith("#")) return;
             float F(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
             var name = string.Join(" ", words.Skip(1));
+            var device = words.Length > 2 && words[2] == "pad" ? Gamepad.current : null;
             switch (words[0])
             {
                 case "wait":
                     Host.Step(words.Length > 1 ? int.Parse(words[1]) : 1);
                     break;
                 case "press":
-                    Assets.Action(words[1]).action.Press();
+                    Assets.Action(words[1]).action.Press(device);
                     break;
                 case "release":
                     Assets.Action(words[1]).action.Release();
                     break;
                 case "tap":
-                    Assets.Action(words[1]).action.Press();
+                    Assets.Action(words[1]).action.Press(device);
                     Host.Step();
                     Assets.Action(words[1]).action.Release();
                     break;
@@ -101,6 +102,11 @@ namespace Example
                         Host.Step();
                     }
                     break;
+                case "hover":
+                    var element = name == "" ? null : Find<Selectable>(name);
+                    if (element == null && name != "") Console.WriteLine($"No active selectable {name}");
+                    else EventSystem.current.Hover(element?.gameObject);
+                    break;
                 case "slide":
                     var slider = Find<Slider>(string.Join(" ", words.Skip(1).SkipLast(1)));
                     if (slider == null) Console.WriteLine("No active slider");
@@ -119,13 +125,29 @@ namespace Example
         }
 
         /// <summary>
-        /// The active component whose object, or the label beside it, has the name.
+        /// The active component whose object, or the label beside it, has the name; "Parent/Name"
+        /// takes only one whose parent has the parent's name or label.
         /// </summary>
-        private static T Find<T>(string name) where T : Component =>
-            Engine.Live<T>().FirstOrDefault(c => c.gameObject.name == name || c.GetComponent<TMP_Text>()?.text == name)
-            ?? Engine.Live<T>().FirstOrDefault(c => c.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
+        private static T Find<T>(string name) where T : Component
+        {
+            var path = name.Split('/');
+            var live = Engine.Live<T>().Where(c => path.Length == 1 || Labelled(c.transform.parent, path[0])).ToList();
+            name = path[^1];
+            return live.FirstOrDefault(c => c.gameObject.name == name || c.GetComponent<TMP_Text>()?.text == name)
+                ?? live.FirstOrDefault(c => Labelled(c, name));
+        }
+
+        private static bool Labelled(Component c, string name) =>
+            c != null && (c.name == name || c.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
 
         private static string Colour(Color c) => c.Equals(Color.white) ? "" : $" colour {c}";
+
+        private static string Rotation(Transform t)
+        {
+            var z = t.rotation.eulerAngles.z;
+            if (z > 180f) z -= 360f;
+            return Math.Abs(z) < 0.05f ? "" : $" rotation {z:0.#}";
+        }
 
         /// <summary>
         /// Prints every active view with its texts and images, then each active scene object with its
@@ -133,7 +155,7 @@ namespace Example
         /// </summary>
         internal static void Show()
         {
-            Console.WriteLine($"-- scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}, time scale {Time.timeScale}, cursor {(Cursor.visible ? "shown" : "hidden")}");
+            Console.WriteLine($"-- scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}, time scale {Time.timeScale}, cursor {(Cursor.visible ? "shown" : "hidden")} {Cursor.lockState}");
             Console.WriteLine($"-- mixer dB: master {Assets.Mixer.GetFloat("MasterVolume"):0.##}, sfx {Assets.Mixer.GetFloat("SFXVolume"):0.##}, music {Assets.Mixer.GetFloat("MusicVolume"):0.##}");
             foreach (var view in Engine.Live<AView>())
             {
@@ -141,7 +163,7 @@ namespace Example
                 foreach (var graphic in view.GetComponentsInChildren<Graphic>().Where(g => g.enabled))
                 {
                     if (graphic is not TMP_Text text)
-                        Console.WriteLine($"  {graphic.name}: sprite {((Image)graphic).sprite?.name}{Colour(graphic.color)}");
+                        Console.WriteLine($"  {graphic.name}: sprite {((Image)graphic).sprite?.name}{Colour(graphic.color)}{Rotation(graphic.transform)}");
                     else if (text.text != "" && text.GetComponent<Button>() == null)
                         Console.WriteLine($"  {text.name}: \"{text.text}\"{(text.fontStyle == FontStyles.Strikethrough ? " struck" : "")}{Colour(text.color)}");
                 }
@@ -156,7 +178,7 @@ namespace Example
 
         private static void ShowObject(GameObject go, string indent)
         {
-            var line = $"{indent}{go.name} {(Vector2)go.transform.position}";
+            var line = $"{indent}{go.name} {(Vector2)go.transform.position}{Rotation(go.transform)}";
             var sprite = go.GetComponent<SpriteRenderer>();
             if (sprite != null) line += $" sprite {sprite.sprite?.name}{Colour(sprite.color)}";
             if (go.GetComponent<Wind.WindController>() != null) line += $" wind {sprite.material.GetFloat(Shader.PropertyToID("_ExternalInfluence")):0.###}";
@@ -170,9 +192,11 @@ namespace Example
             if (skeleton != null) line += " anim " + string.Join(",", skeleton.AnimationState.Playing.Values);
             var lineRenderer = go.GetComponent<LineRenderer>();
             if (lineRenderer != null && lineRenderer.enabled) line += $" line {string.Join(" ", lineRenderer.positions.Select(p => (Vector2)p))}{Colour(lineRenderer.startColor)}";
+            var label = go.GetComponent<TMP_Text>();
+            if (label != null) line += $" label \"{label.text}\"{(label.enabled ? "" : " hidden")}";
             Console.WriteLine(line);
             foreach (Transform child in go.transform)
-                if (child.gameObject.activeInHierarchy && (child.gameObject.components.Count > 1 || child.childCount > 0))
+                if (child.gameObject.activeInHierarchy)
                     ShowObject(child.gameObject, indent + "  ");
         }
     }

@@ -59,7 +59,7 @@ namespace UnityEngine
             played = sound;
             float end = Time.unscaledTime + sound.length;
             _playingUntil = restart ? end : Math.Max(_playingUntil, end);
-            Console.WriteLine($"Sound: {sound.name} at {(Vector2)transform.position}");
+            Console.WriteLine($"Sound: {sound.name} at {(Vector2)transform.position}, volume {volume:0.###}, pitch {pitch:0.###}");
         }
     }
 }
