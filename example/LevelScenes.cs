@@ -21,8 +21,9 @@ namespace Example
     {
         /// <summary>
         /// Level 1: walking right from the start passes grass, a target, loot, more grass with a wind test
-        /// object, a shuriken pickup and reaches the destination. Left of the start lie a ceiling, spikes
-        /// (the kill zone), the guard, a slope up to a plateau with the archer and the musketeer, and a wall.
+        /// object, shuriken pickups of 3 and 1 and reaches the destination. Left of the start lie a ceiling,
+        /// spikes (the kill zone), two guards on a ledge, a slope up to a plateau with the archer and the
+        /// musketeer, and a wall.
         /// </summary>
         internal static void BuildLevel1()
         {
@@ -32,13 +33,15 @@ namespace Example
             Slope(new Vector2(-34f, 3.64f), new Vector2(-23f, -0.36f));
             Box("Ceiling", new Vector2(-6.5f, 3.7f), new Vector2(5f, 1f));
             KillZone(new Vector2(-12f, 0.25f), new Vector2(1f, 0.5f));
+            Box("Ledge", new Vector2(-19.5f, 0.5f), new Vector2(7f, 1f));
 
             var player = Player(new Vector3(0f, 1f, 0f));
             MainCamera(player.transform);
             Parallax("Far hills", new Vector3(0f, 5f, 20f), 0.8f, false);
             Parallax("Near trees", new Vector3(0f, 2f, 10f), 0.4f, true);
 
-            var guard = Guard(new Vector3(-19f, 1f, 0f), 3f, 3f);
+            var guard = Guard(new Vector3(-20f, 2f, 0f), 2f, 2f);
+            Guard(new Vector3(-17.5f, 2f, 0f), 1f, 1f);
             Archer(new Vector3(-40f, 4.64f, 0f), true);
             Musketeer(new Vector3(-44f, 4.64f, 0f), true, true);
 
@@ -49,6 +52,7 @@ namespace Example
             Grass(new Vector2(16f, 0.5f), new Vector2(4f, 1f));
             WindTester(new Vector3(14.5f, 0.6f, 0f), new Vector3(17.5f, 0.6f, 0f));
             Shurikens(new Vector3(24f, 1f, 0f), 3);
+            Shurikens(new Vector3(28f, 1f, 0f), 1);
             Loot(new Vector3(-6.5f, 4.7f, 0f));
             var destination = Zone("Destination", new Vector2(36f, 2f), new Vector2(4f, 4f));
 
@@ -65,23 +69,26 @@ namespace Example
         }
 
         /// <summary>
-        /// Level 2: flat ground, two loot items on the way to the destination, and a musketeer beyond it
-        /// whose shots can only be dodged.
+        /// Level 2: two loot items on flat ground, a long slope down at about 37 degrees, the destination at
+        /// its foot and a musketeer beyond it whose shots can only be dodged. Dashing through a shot is
+        /// mandatory too, so the destination can be entered and left before the level is won.
         /// </summary>
         internal static void BuildLevel2()
         {
-            Ground(-10f, 34f);
+            Ground(-10f, 24f);
+            Slope(new Vector2(24f, 0f), new Vector2(36f, -9f));
+            Ground(36f, 64f, -9f);
             var player = Player(new Vector3(0f, 1f, 0f));
             MainCamera(player.transform);
             Loot(new Vector3(6f, 1f, 0f));
             Loot(new Vector3(10f, 1f, 0f));
-            var destination = Zone("Destination", new Vector2(20f, 2f), new Vector2(4f, 4f));
-            Musketeer(new Vector3(30f, 1f, 0f), false, false);
+            var destination = Zone("Destination", new Vector2(44f, -7f), new Vector2(4f, 4f));
+            Musketeer(new Vector3(56f, -8f, 0f), false, false);
 
             var objectives = Objectives(Assets.Level2);
             Objective<ObjectiveReachTheDestination>(objectives, true, ("destination", destination));
             Objective<ObjectiveStealNumberOfItems>(objectives, false, ("objectiveName", "Steal items"), ("_itemCount", 1));
-            Objective<ObjectiveDodgeAttacks>(objectives, false, ("objectiveName", "Dash through musket shots"), ("_dodgeCount", 1));
+            Objective<ObjectiveDodgeAttacks>(objectives, true, ("objectiveName", "Dash through musket shots"), ("_dodgeCount", 1));
         }
 
         /// <summary>
@@ -215,7 +222,7 @@ namespace Example
             AddEnemy(go, "EnemyGuard", 5f, 0.5f, 1.5f, ("_speed", 2f), ("_acceleration", 4f), ("_patrolWaitTime", 1f), ("_distanceLeft", left),
                 ("_distanceRight", right), ("_playformLayer", Assets.Mask("Platforms")), ("_collider", go.GetComponent<CapsuleCollider2D>()),
                 ("_chaseSpeed", 4f), ("_chaseAcceleration", 8f), ("_chaseDetectionDistance", 8f), ("_attackEventName", "attack"),
-                ("_attackRadius", 1.5f), ("runAnimationName", "run"), ("walkAnimationName", "walk"), ("attackAnimationName", "attack"),
+                ("_attackRadius", 2.5f), ("runAnimationName", "run"), ("walkAnimationName", "walk"), ("attackAnimationName", "attack"),
                 ("readyAnimationName", "ready"), ("startReadyAnimationName", "ready-start"), ("endReadyAnimationName", "ready-end"),
                 ("footstepEvent", "footstep"), ("lookIK", Host.Child(go, "Look IK").transform), ("_sfxMixerGroup", Assets.Sfx),
                 ("_attackSounds", Assets.Clips("Guard swing")));
@@ -338,10 +345,10 @@ namespace Example
         internal static GameObject Objectives(LevelData data)
         {
             var level = new GameObject("Level");
-            var medals = Host.Add<MedalSystem>(level, ("noMedal", Assets.NoMedal));
+            Host.Add<MedalSystem>(level, ("noMedal", Assets.NoMedal));
             var go = Host.Child(level, "LevelObjectives");
             var objectives = Host.Add<LevelObjectives>(go);
-            Host.Add<Level>(level, ("levelData", data), ("medalSystem", medals), ("levelObjectives", objectives));
+            Host.Add<Level>(level, ("levelData", data));
             var starts = new[] { "Move", "Jump", "Dash", "Attack", "Throw", "Block" }.Select(Assets.Action).ToList();
             Host.Add<LevelStarter>(go, ("startActions", starts), ("level", objectives));
             return go;

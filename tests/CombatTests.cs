@@ -30,7 +30,7 @@ namespace Tests
         private void Play()
         {
             Boot();
-            Run("click Start", "click Dojo", "click Dojo", "wait 1");
+            Run("click Start", "click Dojo", "wait 1");
             _player = GameObject.Find("Player");
         }
 
@@ -116,9 +116,11 @@ namespace Tests
             Assert.Equal("Block", Clip);
             Assert.False(Health.DealDamage(1));
             Assert.Equal((5, 1), (Health.Health, blocked));
+            Assert.Contains(Engine.Live<TMP_Text>(), t => t.text == "Parry attacks: 1/2");
+            Assert.True(Health.DealDamage(1, DamageType.Unblockable));
+            Assert.Equal((4, 1), (Health.Health, blocked));
             Run("wait 30");
             Assert.False(Health.IsBlocking);
-            Assert.True(Health.DealDamage(1));
         }
 
         [Fact]
@@ -162,8 +164,11 @@ namespace Tests
             Play();
             Run("mouse 960 1080", "tap Throw");
             Assert.Equal(75f, Vector2.SignedAngle(Vector2.right, Flying[0].transform.right), 2);
+            Run("wait 20", "pad", "aim 0.8 0.6", "tap Throw pad");
+            Assert.Equal(36.87f, Vector2.SignedAngle(Vector2.right, Flying.Last().transform.right), 1);
+            Combat.AddShuriken(1);
 
-            Run("wait 20", "tap ToggleFlick", "aim 0.6 0.8", "wait 1");
+            Run("wait 20", "aim 0 0", "tap ToggleFlick", "aim 0.6 0.8", "wait 1");
             Assert.Equal(53.13f, Vector2.SignedAngle(Vector2.right, Flying.Last().transform.right), 1);
             Run("wait 30");
             Assert.Equal(1, Combat.ShurikenAmount);
@@ -197,12 +202,10 @@ namespace Tests
         public void PickupsAddShurikensAndCountForStealing()
         {
             Play();
-            var pickup = GameObject.Find("Shuriken pickup");
+            var pickups = Engine.Live<ShurikenPickup>().Select(p => p.gameObject).ToArray();
+            var pickup = pickups.First(p => p.transform.position.x == 24f);
             Assert.True(pickup.GetComponentInChildren<TMP_Text>().enabled);
-            GameObject single = null;
-            Host.Build(() => single = LevelScenes.Shurikens(new Vector3(30f, 1f, 0f), 1));
-            Run("wait 1");
-            Assert.False(single.GetComponentInChildren<TMP_Text>().enabled);
+            Assert.False(pickups.First(p => p.transform.position.x == 28f).GetComponentInChildren<TMP_Text>().enabled);
 
             _player.transform.position = new Vector3(24f, 1f, 0f);
             Run("wait 2");

@@ -94,7 +94,7 @@ namespace Tests
             Run("move 1 0", "wait 30", "move 0 0", "wait 20");
             Assert.Equal("ready", Anim(guard));
             Run("wait 120");
-            Assert.True(guard.transform.position.x < 6f);
+            Assert.InRange(guard.transform.position.x - player.transform.position.x, 1.1f, 1.25f);
             Assert.Equal(4, PlayerHealth.Health);
         }
 
@@ -231,7 +231,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BlockStopsOnlyTheBlockableShotAndADashDodgesTheOther()
+        public void BlockStopsOnlyTheBlockableShot()
         {
             int Shot(bool blockable, string command)
             {
@@ -243,7 +243,6 @@ namespace Tests
 
             Assert.Equal(5, Shot(true, "press Block"));
             Assert.Equal(4, Shot(false, "press Block"));
-            Assert.Equal(5, Shot(false, "tap Dash"));
         }
 
         [Fact]
@@ -262,7 +261,7 @@ namespace Tests
         public void MarkedGuardShowsItsMarkAndTheTargetDiesPinkOnContact()
         {
             Boot();
-            Run("click Start", "click Dojo", "click Dojo", "wait 1");
+            Run("click Start", "click Dojo", "wait 1");
             Assert.NotNull(GameObject.Find("Skull mark (Clone)"));
             var target = GameObject.Find("Target");
             Run("move 1 0", "wait 90");

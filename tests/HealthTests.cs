@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J26: the damage types, invincibility, blocking, healing and death.
+    /// J26: the damage types, invincibility, healing and death.
     /// </summary>
     public class HealthTests : GameTest
     {
@@ -35,21 +35,6 @@ namespace Tests
             health.DealDamage(5, DamageType.Pure);
             health.DealDamage(1);
             Assert.Equal((0, 1, false), (health.Health, deaths, health.IsAlive));
-        }
-
-        [Fact]
-        public void BlockingStopsOnlyBlockableDamage()
-        {
-            var health = Make<PlayerHealthSystem>(3);
-            int blocked = 0;
-            health.OnHitBlocked += () => blocked++;
-            health.SetBlocking(true);
-
-            Assert.False(health.DealDamage(1, DamageType.Normal));
-            Assert.Equal((3, 1), (health.Health, blocked));
-
-            Assert.True(health.DealDamage(1, DamageType.Unblockable));
-            Assert.Equal((2, 1), (health.Health, blocked));
         }
     }
 }

@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J7-J13: level start, objectives, level end, best times and medals, pause, death and the HUD.
+    /// J7-J13: level start, objectives, level end, best times and medals, pause, death (by the kill
+    /// zone, J20) and the HUD.
     /// </summary>
     public class LevelTests : GameTest
     {
@@ -28,7 +29,7 @@ namespace Tests
         private void Play(string level)
         {
             Boot();
-            Run("click Start", "click " + level, "click " + level, "wait 1");
+            Run("click Start", $"click {level}/Play", "wait 1");
         }
 
         [Fact]
@@ -48,12 +49,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ObjectivesCountKillsMarksPickupsParriesAndTheDestinationOnTheHud()
+        public void ObjectivesCountKillsMarksPickupsAndTheDestinationOnTheHud()
         {
             Play("Dojo");
             var guard = GameObject.Find("Guard");
             Assert.Equal(1, guard.transform.children[0].childCount);
-            Assert.Equal(new[] { "Reach the end destination", "Kill all enemies: 0/3", "Kill enemies: 0/2",
+            Assert.Equal(new[] { "Reach the end destination", "Kill all enemies: 0/4", "Kill enemies: 0/2",
                 "Kill all marked <sprite name=\"Icon_Skull\"> enemies: 0/1", "Steal all items: 0/2", "Parry attacks: 0/2" },
                 Rows.Select(r => r.text.text));
 
@@ -61,15 +62,11 @@ namespace Tests
             GameObject.Find("Archer").GetComponent<HealthSystem>().DealDamage(10);
             Put(Player, 12f, 1f);
             Put(Player, -6.5f, 5.5f);
-            var health = Player.GetComponent<PlayerHealthSystem>();
-            health.SetBlocking(true);
-            health.DealDamage(1);
-            health.DealDamage(1);
-            Assert.Equal(new[] { "Reach the end destination", "Kill all enemies: 2/3", "Kill enemies: 2/2",
-                "Kill all marked <sprite name=\"Icon_Skull\"> enemies: 1/1", "Steal all items: 2/2", "Parry attacks: 2/2" },
+            Assert.Equal(new[] { "Reach the end destination", "Kill all enemies: 2/4", "Kill enemies: 2/2",
+                "Kill all marked <sprite name=\"Icon_Skull\"> enemies: 1/1", "Steal all items: 2/2", "Parry attacks: 0/2" },
                 Rows.Select(r => r.text.text));
-            Assert.Equal(new[] { false, false, true, true, true, true }, Rows.Select(r => r.text.fontStyle == FontStyles.Strikethrough));
-            Assert.Equal(new[] { false, false, true, true, true, true }, Rows.Select(r => r.text.color.Equals(r.completeColor)));
+            Assert.Equal(new[] { false, false, true, true, true, false }, Rows.Select(r => r.text.fontStyle == FontStyles.Strikethrough));
+            Assert.Equal(new[] { false, false, true, true, true, false }, Rows.Select(r => r.text.color.Equals(r.completeColor)));
 
             var destination = Object.FindFirstObjectByType<ObjectiveReachTheDestination>();
             Put(Player, 36f, 1f);
@@ -81,15 +78,23 @@ namespace Tests
         }
 
         [Fact]
-        public void StealNumberOfItemsAndDashThroughShots()
+        public void AMandatoryDashThroughAShotMustComeBeforeTheDestinationWins()
         {
             Play("Rooftops");
+            Run("tap Block");
             Put(Player, 6f, 1f);
-            Run("move 1 0", "tap Dash");
-            Assert.IsType<DashingState>(Player.GetComponent<PlayerMovementController>().currentMoveState);
-            Player.GetComponent<HealthSystem>().DealDamage(1, DamageType.UnblockableDodgeable);
+            Put(Player, 44f, -8f);
+            Assert.True(Objectives.IsLevelActive);
+            Put(Player, 48f, -8f);
+            Run("wait 145", "tap Dash", "wait 10");
+            var health = Player.GetComponent<PlayerHealthSystem>();
+            Assert.Equal(5, health.Health);
             Assert.Equal(new[] { "Steal items: 1/1", "Dash through musket shots: 1/1" }, Rows.Skip(1).Select(r => r.text.text));
             Assert.All(Rows.Skip(1), r => Assert.Equal(FontStyles.Strikethrough, r.text.fontStyle));
+            Run("wait 60");
+            Assert.True(health.DealDamage(1, DamageType.UnblockableDodgeable));
+            Put(Player, 44f, -8f);
+            Assert.Contains("LevelBeatView", Shown());
         }
 
         [Fact]

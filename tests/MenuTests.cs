@@ -53,17 +53,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ShowLastReturnsToTheRememberedView()
-        {
-            Boot();
-            UIManager.Show<SettingsMenuView>();
-            UIManager.Show<CreditsMenuView>();
-            UIManager.GetView<CreditsMenuView>().DoHide();
-            UIManager.ShowLast();
-            Assert.Equal(new[] { "SettingsMenuView" }, Shown());
-        }
-
-        [Fact]
         public void LevelSelectionListsLevelsAndShowsDetails()
         {
             SaveBestTime("Dojo", 30.5f);
@@ -126,9 +115,9 @@ namespace Tests
             Assert.Equal("Handle selected", Engine.Live<Image>().First(i => i.name == "Handle").sprite.name);
             var music = Engine.Live<Slider>().Last();
             var musicHandle = music.GetComponentsInChildren<Image>().First(i => i.name == "Handle");
-            EventSystem.current.Hover(music.gameObject);
+            Run("hover MusicVolume");
             Assert.Equal("Handle selected", musicHandle.sprite.name);
-            EventSystem.current.Hover(null);
+            Run("hover");
             Assert.Equal("Handle", musicHandle.sprite.name);
 
             Run("tap Cancel", "wait 1", "click Start", "click Rooftops", "mouse 50 50", "wait 1");

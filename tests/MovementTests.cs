@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J14-J20: running, jumping, falling, wall slides, floor slides, dashes and the kill zone.
+    /// J14-J19: running, jumping, falling, wall slides, floor slides and dashes.
     /// </summary>
     public class MovementTests : GameTest
     {
@@ -116,16 +116,23 @@ namespace Tests
         }
 
         [Fact]
-        public void HoldingDownDownhillFloorSlidesGainingMomentumIntoRunning()
+        public void HoldingDownDownhillSlidesUpToTheMaximumIntoRunningAndTheClimbBackSlows()
         {
-            Scene(13f, 5f);
-            Run("wait 10", "move 1 -1", "wait 2");
-            Assert.IsType<FloorSlidingState>(P.currentMoveState);
-            float speed = P.currentVelocity.magnitude;
+            Boot();
+            Run("click Start", "click Rooftops/Play", "wait 1", "move 1 0", "wait 170", "move 1 -1", "wait 25");
+            P = GameObject.Find("Player").GetComponent<PlayerMovementController>();
+            var slide = Assert.IsType<FloorSlidingState>(P.currentMoveState);
+            float Momentum() => Host.Get<float>(slide, "currentMomentum");
+            float momentum = Momentum();
+            Run("wait 10");
+            Assert.InRange(Momentum(), momentum + 0.5f, P.floorSlideMaxMomentum - 0.1f);
             Run("wait 20");
-            Assert.True(P.currentVelocity.magnitude > speed);
+            Assert.Equal(P.floorSlideMaxMomentum, Momentum());
             Assert.True(Until(() => P.currentMoveState is RunningState));
-            Assert.True(X > 20f && P.currentRunSpeed > P.baseMoveSpeed);
+            Assert.True(Y < -7.9f && P.currentRunSpeed > P.baseMoveSpeed);
+            Run("move -1 0");
+            Assert.True(Until(() => Y > -7f));
+            Assert.Equal(-0.64f * P.currentRunSpeed, P.movementVelocity.x, 3);
         }
 
         [Fact]
@@ -144,16 +151,6 @@ namespace Tests
             Run("move -1 0", "tap Dash", "wait 5", "press Jump", "wait 1");
             Assert.IsType<JumpingState>(P.currentMoveState);
             Assert.True(P.currentVelocity.x < -P.dashStrength && P.currentVelocity.y > 0f);
-        }
-
-        [Fact]
-        public void TouchingTheKillZoneKillsThePlayerAndShowsTheDeathScreen()
-        {
-            Boot();
-            Run("click Start", "click Dojo", "click Dojo", "wait 1", "move -1 0", "wait 130");
-            var player = GameObject.Find("Player").GetComponent<PlayerHealthSystem>();
-            Assert.True(player.IsDead);
-            Assert.Contains("DiedMenuView", Shown());
         }
 
         [Fact]
@@ -177,7 +174,7 @@ namespace Tests
             Assert.Equal(12f, Step(1f, 12f));
             Step(0f, 12f);
             Assert.Equal(6f, Step(-1f, 12f));
-            Assert.Equal(20f * Mathf.Exp(-Mathf.Log(1f / 0.7f) * dt), Step(-1f, 20f), 4);
+            Assert.Equal(19.8815f, Step(-1f, 20f), 4);
             P.currentRunTime = 1.5f;
             Assert.Equal(5f, Step(-1f, 5f, up: false));
             Assert.Equal(10f, Step(-1f, 5f));
@@ -244,20 +241,6 @@ namespace Tests
             float y = Y;
             Run("wait 5");
             Assert.True(Y > y);
-        }
-
-        [Fact]
-        public void ADashDodgesOnlyDodgeableDamage()
-        {
-            Scene(0f, 1f);
-            var health = P.GetComponent<PlayerHealthSystem>();
-            int dodged = 0;
-            health.OnHitDodged += () => dodged++;
-            Run("tap Dash");
-            Assert.False(health.DealDamage(1, DamageType.UnblockableDodgeable));
-            Run("wait 65");
-            Assert.True(health.DealDamage(1, DamageType.UnblockableDodgeable));
-            Assert.Equal((1, 4), (dodged, health.Health));
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Tests
 
         private static GameObject[] Grass() => Engine.Live<WindController>().Select(w => w.gameObject).ToArray();
 
-        private void PlayDojo() => Run("click Start", "click Dojo", "click Dojo", "wait 1");
+        private void PlayDojo() => Run("click Start", "click Dojo", "wait 1");
 
         [Fact]
         public void RunningThroughGrassSwaysItUntilItSettles()
