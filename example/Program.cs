@@ -150,8 +150,8 @@ namespace Example
         }
 
         /// <summary>
-        /// Prints every active view with its texts and images, then each active scene object with its
-        /// position, renderer, health, move state and Animator bools.
+        /// Prints the cursor, every active view with its texts and images, then each active scene object
+        /// and its children with position, rotation, renderer, health, move state, Animator bools and label.
         /// </summary>
         internal static void Show()
         {
