@@ -136,7 +136,7 @@ namespace UnityEngine.InputSystem
 
         private bool Set(bool down, InputDevice device)
         {
-            if (device != null) this.device = device;
+            if (down) this.device = device;
             if (down == pressed) return false;
             pressed = down;
             if (down) pressFrame = Time.frameCount + 1;
