@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Example;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +34,12 @@ namespace Tests
         /// The names of the views shown now.
         /// </summary>
         protected static string[] Shown() => Engine.Live<AView>().Select(v => v.name).ToArray();
+
+        /// <summary>
+        /// The text of the label with that name under the component.
+        /// </summary>
+        protected static string Text(Component c, string child) =>
+            c.GetComponentsInChildren<TMP_Text>().First(t => t.name == child).text;
 
         protected void SaveBestTime(string level, float time) =>
             File.WriteAllText(Path.Combine(DataPath, "levelTimes.json"),

@@ -17,9 +17,6 @@ namespace Tests
         private static GameObject Player => GameObject.Find("Player");
         private static ObjectiveUI[] Rows => Engine.Live<ObjectiveUI>().ToArray();
 
-        private static string Text(Component c, string child) =>
-            c.GetComponentsInChildren<TMP_Text>().First(t => t.name == child).text;
-
         private static void Put(GameObject go, float x, float y)
         {
             go.transform.position = new Vector3(x, y, 0f);

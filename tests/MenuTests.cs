@@ -14,9 +14,6 @@ namespace Tests
     /// </summary>
     public class MenuTests : GameTest
     {
-        private static string Text(Component c, string child) =>
-            c.GetComponentsInChildren<TMP_Text>().First(t => t.name == child).text;
-
         [Fact]
         public void BootCreatesManagersLoadsTimesAndShowsMainMenu()
         {
