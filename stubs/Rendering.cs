@@ -24,6 +24,7 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, float> _floats = new();
+
         public Material(Shader shader)
         {
         }
