@@ -82,6 +82,8 @@ public class PlayerCombatController : MonoBehaviour
         _attackAction.action.Enable();
         _shurikenAction.action.Enable();
         _blockAction.action.Enable();
+        _shurikenAimAction.action.Enable();
+        _toggleFlickStickAction.action.Enable();
     }
 
     public void DisableAllActions()
@@ -89,6 +91,8 @@ public class PlayerCombatController : MonoBehaviour
         _attackAction.action.Disable();
         _shurikenAction.action.Disable();
         _blockAction.action.Disable();
+        _shurikenAimAction.action.Disable();
+        _toggleFlickStickAction.action.Disable();
     }
 
     private float InvicibilityAlpha 
@@ -424,8 +428,9 @@ public class PlayerCombatController : MonoBehaviour
         {
             if(_shurikenAimDirection == Vector2.zero)
             {
-                // With no recent stick aim, throws straight along the throw point's facing.
-                return _shurikenPoint.right;
+                // With no recent stick aim, throws straight along the clamp axis, the -right axis
+                // of the throw point.
+                return -_shurikenPoint.right;
             }
             else
             {

@@ -162,11 +162,13 @@ namespace Tests
         public void ThrowsAreClampedAndAnEmptyThrowSignalsWithoutCooldown()
         {
             Play();
-            Run("mouse 960 1080", "tap Throw");
-            Assert.Equal(75f, Vector2.SignedAngle(Vector2.right, Flying[0].transform.right), 2);
-            Run("wait 20", "pad", "aim 0.8 0.6", "tap Throw pad");
+            Run("pad", "tap Throw pad");
+            Assert.Equal(0f, Vector2.SignedAngle(Vector2.right, Flying[0].transform.right), 1);
+            Run("wait 20", "mouse 960 1080", "tap Throw");
+            Assert.Equal(75f, Vector2.SignedAngle(Vector2.right, Flying.Last().transform.right), 2);
+            Run("wait 20", "aim 0.8 0.6", "tap Throw pad");
             Assert.Equal(36.87f, Vector2.SignedAngle(Vector2.right, Flying.Last().transform.right), 1);
-            Combat.AddShuriken(1);
+            Combat.AddShuriken(2);
 
             Run("wait 20", "aim 0 0", "tap ToggleFlick", "aim 0.6 0.8", "wait 1");
             Assert.Equal(53.13f, Vector2.SignedAngle(Vector2.right, Flying.Last().transform.right), 1);

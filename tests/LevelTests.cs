@@ -129,13 +129,15 @@ namespace Tests
         {
             SaveBestTime("Dojo", 30.5f);
             Play("Dojo");
-            Run("tap Jump", "wait 30", "tap Pause");
+            Run("tap ToggleFlick", "tap Jump", "wait 30", "tap Pause");
             var pause = UIManager.GetView<PauseMenuView>();
             Assert.Equal(("Best time:\n0:30.500", "Silver medal", 0f), (Text(pause, "Best"), pause.medalImage.sprite.name, Time.timeScale));
             var time = Objectives.LevelTime;
             Run("move 1 0", "wait 10");
             Assert.Equal(time, Objectives.LevelTime);
             Assert.False(Assets.Action("Move").action.IsPressed());
+            Run("pad", "aim 1 0", "wait 1", "aim 0 0");
+            Assert.Equal(3, Player.GetComponent<PlayerCombatController>().ShurikenAmount);
             Run("tap Cancel", "wait 1");
             Assert.Equal((1f, "HUDView"), (Time.timeScale, string.Join(",", Shown())));
             Assert.True(Assets.Action("Move").action.IsPressed());
