@@ -11,7 +11,8 @@ public class LevelData : ScriptableObject
     /// </summary>
     private int _levelIndex = -1;
     /// <summary>
-    /// List should be sorted in descending times
+    /// List should be sorted in ascending times, fastest medal first, ending with the no medal
+    /// entry of infinite time
     /// </summary>
     public List<LevelMedal> levelMedals;
     public string sceneName;
@@ -40,9 +41,9 @@ public class LevelData : ScriptableObject
     /// <returns>Returns medal which pbTime beats, null if no medal was won</returns>
     public Medal GetPBMedal(float pbTime)
     {
-        // The list is sorted by time, slowest first, so the first medal whose limit the time meets
-        // is the lowest medal earned. For example, with limits of 60 and 30, a time of 25 returns
-        // the 60 medal.
+        // The list is sorted by time, fastest first, so the first medal whose limit the time meets
+        // is the best medal earned. For example, with limits of 30 and 60, a time of 25 returns
+        // the 30 medal.
         foreach (var medal in levelMedals)
         {
             if (pbTime <= medal.time)

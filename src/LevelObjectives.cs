@@ -91,7 +91,9 @@ public class LevelObjectives : MonoBehaviour
 
         // Rounds to milliseconds, for example 12.34567 becomes 12.346.
         float time = Mathf.Round(LevelTime * 1000f) / 1000f;
-        level.medalSystem.UpdateBestTime(time, false);
+        // Only a won level's time can be a best time.
+        if (playerWon)
+            level.medalSystem.UpdateBestTime(time, false);
 
         UIManager.GetView<LevelBeatView>().DoShow(new LevelBeatView.ShowArgs(playerWon, time, level));
     }

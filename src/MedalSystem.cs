@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class MedalSystem : MonoBehaviour
 {
-    // ensure that list is in descending time order
+    // ensure that list is in ascending time order, ending with the no medal entry
     public List<LevelMedal> levelMedals;
     [DisplayOnly]
     public LevelMedal currentMedal;
@@ -28,7 +28,7 @@ public class MedalSystem : MonoBehaviour
         currentBestTime = newTime;
 
         // Moves toward faster medals while the next one's limit is met. For example, with limits
-        // of [60, 45, 30], starting at index 2, a time of 40 moves to index 1.
+        // of [30, 45, 60], starting at index 2, a time of 40 moves to index 1.
         while (currentMedalIndex > 0 && currentBestTime <= levelMedals[currentMedalIndex - 1].time)
         {
             currentMedalIndex--;
@@ -55,8 +55,8 @@ public class MedalSystem : MonoBehaviour
         level = GetComponentInParent<Level>();
         // The scene's list overrides the level data's only when it is non-empty.
         if (levelMedals == null || levelMedals.Count == 0) levelMedals = level.levelData.levelMedals;
-        // Starts at the last entry, the fastest medal. The climb toward index 0 meets limits that
-        // get slower with each step.
+        // Starts at the last entry, the slowest (no medal). The climb toward index 0 meets limits
+        // that get faster with each step.
         currentMedalIndex = levelMedals.Count - 1;
         if (GameManager.Instance.levelPBs.ContainsKey(level.LevelName))
             UpdateBestTime(GameManager.Instance.levelPBs[level.LevelName], true);

@@ -211,6 +211,7 @@ namespace Tests
             var end = UIManager.GetView<LevelBeatView>();
             Assert.Equal("YOU LOST!", end.timeText.text);
             Assert.False(Objectives.IsLevelActive);
+            Assert.Null(GameManager.Instance.GetLevelPB("Dojo"));
             Run("click MainMenu", "wait 1");
             Assert.Equal((0, "MainMenuView"), (SceneManager.GetActiveScene().buildIndex, string.Join(",", Shown())));
         }
