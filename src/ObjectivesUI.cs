@@ -15,7 +15,7 @@ public class ObjectivesUI : MonoBehaviour
 
     private LevelObjectives lvlObj;
 
-    private List<TMP_Text> objectiveTexts;
+    private List<TMP_Text> objectiveTexts = new List<TMP_Text>();
 
     /**
      * Initializer to set values when player has been spawned in.

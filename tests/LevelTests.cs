@@ -196,6 +196,8 @@ namespace Tests
         public void OptionalCompletionGoesOnAndMandatoryFailureLosesWithAFailedRow()
         {
             Play("Dojo");
+            Host.Add<ObjectivesUI>(new GameObject("Shown before its objectives"));
+            Run("wait 2");
             Put(Player, 36f, 1f);
             Run("tap Attack", "wait 30");
             GameObject.Find("Guard").GetComponent<HealthSystem>().DealDamage(10);
