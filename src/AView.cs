@@ -45,8 +45,8 @@ public abstract class AView : MonoBehaviour
         }
 
         // Any mouse motion or left click drops the keyboard selection.
-        if (Mouse.current.delta.ReadValue() != Vector2.zero ||
-            Mouse.current.leftButton.wasPressedThisFrame)
+        if (Mouse.current != null && (Mouse.current.delta.ReadValue() != Vector2.zero ||
+            Mouse.current.leftButton.wasPressedThisFrame))
         {
             UpdateSelectedGameObjectOnMouseMovement();
         }

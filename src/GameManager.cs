@@ -227,10 +227,10 @@ public class GameManager : MonoBehaviour
 
         // Each frame, mouse movement or a click switches back to the cursor, and a moved stick
         // hides it. Both checks can run in the same frame, and the stick check runs last.
-        if (
+        if (Mouse.current != null && (
             Mouse.current.delta.ReadValue() != Vector2.zero ||
             Mouse.current.leftButton.wasPressedThisFrame
-        )
+        ))
         {
             SetMouseEnabled(true);
         }

@@ -57,11 +57,12 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>
-        /// The mouse delta of this frame is the movement since the last frame.
+        /// The mouse delta of this frame is the movement since the last frame (none without a mouse).
         /// </summary>
         static partial void BeginFrame()
         {
             var m = Mouse.current;
+            if (m == null) return;
             m.delta.value = m.position.value - m.last;
             m.last = m.position.value;
         }

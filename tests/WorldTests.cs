@@ -177,6 +177,9 @@ namespace Tests
             Assert.Equal((false, CursorLockMode.Locked), (Cursor.visible, Cursor.lockState));
             Run("move 0 0", "mouse 100 100", "wait 1");
             Assert.Equal((true, CursorLockMode.None), (Cursor.visible, Cursor.lockState));
+            Mouse.current = null;
+            Run("move 1 0", "wait 1");
+            Assert.Equal((false, CursorLockMode.Locked), (Cursor.visible, Cursor.lockState));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Wind
         private void Start()
         {
             Camera cam = Camera.main;
-            _mousePosition = cam 
+            _mousePosition = cam && Mouse.current != null
                 ? cam.ScreenToWorldPoint(Mouse.current.position.ReadValue()) 
                 : Vector3.zero;
             _previousMousePosition = _mousePosition;
@@ -26,9 +26,9 @@ namespace Wind
             // travel over exactly one frame.
             _previousMousePosition = _mousePosition;
             Camera cam = Camera.main;
-            // Without a main camera the last known position is kept, so the influence drops to
-            // zero rather than jumping.
-            if (cam)
+            // Without a main camera or a mouse the last known position is kept, so the influence
+            // drops to zero rather than jumping.
+            if (cam && Mouse.current != null)
             {
                 _mousePosition = cam.ScreenToWorldPoint(Mouse.current.position.ReadValue());
             }
