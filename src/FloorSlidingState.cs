@@ -88,13 +88,14 @@ public class FloorSlidingState : IMoveState, IJumpable, ICarriesNormal
     public void Jump()
     {
         // A freshly changed normal gives more weight to the old surface; as validity runs out,
-        // weight goes to the new one, e.g. half validity gives 0.575 new and 0.475 old.
+        // weight goes to the new one, e.g. half validity gives 0.575 old and 0.475 new.
         float newImportance = (1.15f * previousNormalValidity) / player.floorSlidePreviousNormalLongevity;
         float prevImportance = 1.05f - newImportance;
-        // On flat ground the jump is almost straight along the current normal.
+        // On flat ground the jump is almost straight along the current normal, which
+        // prevImportance weights below.
         if (Vector2.Dot(surfaceNormal, Vector2.up) > 0.99) { // flat
-            newImportance = 0.95f;
-            prevImportance = 0.05f;
+            newImportance = 0.05f;
+            prevImportance = 0.95f;
         }
         // Jump strength grows with slide momentum.
         player.gravitationalVelocity = player.jumpStrength * player.floorSlideJumpStrength * currentMomentum * ((prevImportance * surfaceNormal + newImportance * previousSurfaceNormal).normalized);
@@ -155,6 +156,7 @@ public class FloorSlidingState : IMoveState, IJumpable, ICarriesNormal
         timeInSlide += timeDelta;
         var movementInput = player.moveAction.action.ReadValue<Vector2>();
         HandleSlideInput(movementInput, timeDelta);
+        if (player.currentMoveState != this) return;
 
         // Time spent on flat ground ends the slide once flatExitingDelay runs out.
         if (Vector2.Dot(surfaceNormal, Vector2.up) > 0.99) // flat
@@ -177,7 +179,10 @@ public class FloorSlidingState : IMoveState, IJumpable, ICarriesNormal
         player.movementVelocity = currentMomentum * (moveDir + player.floorSlidePushDownCoef * Vector2.down); // separate to be along slope while moving
 
         if (player.jumpAction.action.WasPressedThisFrame())
+        {
             Jump();
+            return;
+        }
 
         if (player.dashAction.action.WasPressedThisFrame() && player.CanDash())
             Dash(movementInput);

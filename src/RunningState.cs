@@ -101,7 +101,10 @@ public class RunningState : IMoveState, IJumpable, ICarriesNormal
             player.movementVelocity = Vector2.zero;
 
         if (player.jumpAction.action.WasPressedThisFrame())
+        {
             Jump();
+            return;
+        }
 
         if (player.dashAction.action.WasPressedThisFrame() && player.CanDash())
             Dash(movementInput);

@@ -228,6 +228,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AJumpDownhillIsNotLostToASlideAndOneFromASlideOnTheFlatGoesUp()
+        {
+            Scene(13f, 5f);
+            Run("wait 10", "move 1 -1", "tap Jump");
+            Assert.IsType<JumpingState>(P.currentMoveState);
+            Assert.True(Until(() => P.currentMoveState is FloorSlidingState slide && slide.GetNormal().y > 0.99f));
+            Run("tap Jump");
+            Assert.IsType<JumpingState>(P.currentMoveState);
+            Assert.InRange(P.gravitationalVelocity.x / P.gravitationalVelocity.y, 0f, 0.1f);
+        }
+
+        [Fact]
         public void ASlideLeftWithoutDownRunsOnWithSomeMomentumAndCanJump()
         {
             Scene(13f, 5f);
