@@ -76,7 +76,7 @@ public class JumpingState : IMoveState
             return;
         }
 
-        // A jump press mid-jump becomes a wall jump when on, or predicted to reach, a wall.
+        // A jump press mid-jump becomes a wall jump when on a wall or just past one (predicted).
         if (player.jumpAction.action.WasPressedThisFrame()) {
             if (player.onWall) {
                 var newState = new WallSlidingState(player, new Vector2(player.onWallDirFromWall, 0), this);

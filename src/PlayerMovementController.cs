@@ -682,7 +682,8 @@ public class PlayerMovementController : MonoBehaviour
             int wallJumpCheckRayNo = Mathf.Max(0, -Utils.Sign(currentVelocity.x));
 
             // Same wall test as the slide detection, but with wallSlidePredictionMaxDist of extra
-            // reach. This flags a wall that is about to be touched while airborne.
+            // reach. This flags the wall just left behind while airborne, which the predicted wall
+            // jump pushes away from, in the direction of travel.
             if (sideRays[wallJumpCheckRayNo] && sideRays[wallJumpCheckRayNo].distance <= raycastHitEps + wallSlidePredictionMaxDist)
             {
                 // Same wallslide conditions as above, with the prediction distance added
