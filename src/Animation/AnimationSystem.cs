@@ -23,6 +23,7 @@ namespace Animation
         
         private IAnimationMontage _currentMontage;
         private AnimationClip _currentAnimationClip;
+        private bool _montageStartedThisFrame;
         
 
         private void Awake()
@@ -36,14 +37,17 @@ namespace Animation
 
         /// <summary>
         /// A montage finishes once the layer state reaches normalisedTime 1; until then the clip is
-        /// re-chosen every frame as conditions change.
+        /// re-chosen every frame as conditions change. A montage started earlier in this frame is
+        /// not checked, since the Animator still reports the state it replaces until it updates.
         /// </summary>
         private void Update()
         {
+            bool startedThisFrame = _montageStartedThisFrame;
+            _montageStartedThisFrame = false;
             if (PlayingMontage)
             {
                 var animatorStateInfo = _animator.GetCurrentAnimatorStateInfo(_montageLayerIndex);
-                if (animatorStateInfo.normalizedTime >= 1)
+                if (animatorStateInfo.normalizedTime >= 1 && !startedThisFrame)
                 {
                     DisableMontageLayer();
                     _currentAnimationClip = null;
@@ -79,6 +83,7 @@ namespace Animation
                 _animator.Play(animation.name, _montageLayerIndex, 0);
                 _currentMontage = montage;
                 _currentAnimationClip = animation;
+                _montageStartedThisFrame = true;
                 success = true;
             }
 
