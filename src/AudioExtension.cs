@@ -36,9 +36,10 @@ public static class AudioExtension
         tempAudioSource.rolloffMode = AudioRolloffMode.Custom;
         tempAudioSource.Play();
 
-        // Lifetime is clip length scaled by timeScale, floored at 0.01 so a paused game still gets
-        // a positive delay; a 2 s clip at timeScale 0.5 is destroyed after 1 s.
-        Object.Destroy(tempAudioSourceGameObject, clip.length * ((Time.timeScale < 0.01f) ? 0.01f : Time.timeScale));
+        // Lifetime is the clip's playing length (its length over the pitch) scaled by timeScale,
+        // floored at 0.01 so a paused game still gets a positive delay; a 2 s clip at pitch 1 and
+        // timeScale 0.5 is destroyed after 1 s.
+        Object.Destroy(tempAudioSourceGameObject, clip.length / pitch * ((Time.timeScale < 0.01f) ? 0.01f : Time.timeScale));
     }
 
     /// <summary>

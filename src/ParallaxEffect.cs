@@ -24,7 +24,7 @@ public class ParallaxEffect : MonoBehaviour
     private void Start()
     {
         // Track this once.
-        if (_targetCamera != null)
+        if (_targetCamera == null && Camera.main)
         {
             _targetCamera = Camera.main.gameObject;
         }

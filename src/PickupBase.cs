@@ -10,11 +10,15 @@ public class PickupBase : MonoBehaviour
 
     public event Action<Collider2D> OnPickupEvent;
 
+    private bool _pickedUp;
+
     /// <summary>
-    /// Any trigger collider picks it up; listeners run before the object is destroyed.
+    /// Any trigger collider picks it up, once; listeners run before the object is destroyed.
     /// </summary>
     private void OnTriggerEnter2D(Collider2D other)
     {
+        if (_pickedUp) return;
+        _pickedUp = true;
         OnPickupEvent?.Invoke(other);
         
         AudioExtension.PlaySoundAtPointRandomized(_pickupSound, _sfxMixerGroup, transform.position, 0.05f, 0.05f, 40f, 1f);

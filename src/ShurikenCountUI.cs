@@ -60,6 +60,7 @@ public class ShurikenCountUI : MonoBehaviour
         {
             return;
         }
+        StopAllCoroutines();
         StartCoroutine(PulseGold());
     }
 
