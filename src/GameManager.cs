@@ -80,7 +80,7 @@ public class GameManager : MonoBehaviour
             UIManager.ShowLevelContents();
         }
     }
-    void ResetUnloading(Scene a, LoadSceneMode __)
+    void ResetUnloading(Scene scene, LoadSceneMode mode)
     {
         unloadingScene = false;
     }

@@ -24,12 +24,12 @@ public abstract class ObjectiveDestroyItemsBase<T> : BaseObjective where T : Mon
     /// </summary>
     public virtual void Awake()
     {
-        ICollection<T> levelObjectives = FindAllObjectsToRegister();
-        objectsCount = GetCount(levelObjectives);
+        ICollection<T> objectsToRegister = FindAllObjectsToRegister();
+        objectsCount = GetCount(objectsToRegister);
 
-        foreach (var levelObjective in levelObjectives)
+        foreach (var obj in objectsToRegister)
         {
-            RegisterObject(levelObjective);
+            RegisterObject(obj);
         }
     }
 
@@ -62,10 +62,10 @@ public abstract class ObjectiveDestroyItemsBase<T> : BaseObjective where T : Mon
     public override void CollectiveGizmosDraw(LevelObjectives levelObjectives)
     {
         Gizmos.color = Color.red;
-        foreach (var enemy in FindAllObjectsToRegister())
+        foreach (var obj in FindAllObjectsToRegister())
         {
-            Gizmos.DrawLine(levelObjectives.transform.position, enemy.transform.position);
-            Gizmos.DrawWireSphere(enemy.transform.position, 0.5f);
+            Gizmos.DrawLine(levelObjectives.transform.position, obj.transform.position);
+            Gizmos.DrawWireSphere(obj.transform.position, 0.5f);
         }
     }
 

@@ -44,7 +44,7 @@ public class ObjectiveUI : MonoBehaviour
      * Action to revert back to IObjective's default, non-complete UI.
      * Happens when an IObjective has tick >= tickRate, and if the failure state > tick.
      */
-    public void OnObjectiveUnComplete(IObjective a)
+    public void OnObjectiveUnComplete(IObjective objective)
     {
         text.fontStyle = defaultStyle;
         text.color = defaultColor;
@@ -55,7 +55,7 @@ public class ObjectiveUI : MonoBehaviour
      * Action to turn the ObjectiveUI into a complete state, when an IObjective has tick >= tickRate, 
      * and if the failure state <= tick.
      */
-    public void OnObjectiveCompleted(IObjective a)
+    public void OnObjectiveCompleted(IObjective objective)
     {
         text.fontStyle = FontStyles.Strikethrough;
         text.color = completeColor;
@@ -66,7 +66,7 @@ public class ObjectiveUI : MonoBehaviour
      * Action to turn the ObjectiveUI into a failure state, when an IObjective has tick >= max tick,
      * and failure state <= tick;
      */
-    public void OnObjectiveFailed(IObjective a)
+    public void OnObjectiveFailed(IObjective objective)
     {
         // Each failure adds another "X " prefix, because the text is not reset here.
         text.text = "X " + text.text;

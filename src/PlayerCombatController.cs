@@ -355,14 +355,14 @@ public class PlayerCombatController : MonoBehaviour
     {
         _shurikenAimCurrentDelay -= Time.deltaTime;
 
-        var networkDirection = _shurikenAimAction.action.ReadValue<Vector2>();
+        var aimInput = _shurikenAimAction.action.ReadValue<Vector2>();
 
         // Small deadzone; stick input keeps the aim visual up and refreshes the fade delay.
-        if(networkDirection.magnitude > 0.01f)
+        if(aimInput.magnitude > 0.01f)
         {
             _shurikenAimCurrentDelay = _shurikenAimDelay;
 
-            _shurikenAimDirection = networkDirection.normalized;
+            _shurikenAimDirection = aimInput.normalized;
 
             _shurikenAimVisual.gameObject.SetActive(true);
         }
@@ -386,24 +386,24 @@ public class PlayerCombatController : MonoBehaviour
         if (UseFlickStickForThrow)
         {
             // Arrow length grows from 0.5 at reset magnitude to 1.5 at trigger magnitude.
-            var inverseLerped = Mathf.InverseLerp(_flickStickResetMagnitude, _flickStickTriggerMagnitude, networkDirection.magnitude);
+            var inverseLerped = Mathf.InverseLerp(_flickStickResetMagnitude, _flickStickTriggerMagnitude, aimInput.magnitude);
             var scale = _shurikenAimVisual.transform.localScale;
             scale.x = 0.5f + inverseLerped;
             _shurikenAimVisual.transform.localScale = scale;
 
             // Fires once per flick; the stick must fall back to reset magnitude before the next
             // throw.
-            if(!_flickedStick && networkDirection.magnitude >= _flickStickTriggerMagnitude)
+            if(!_flickedStick && aimInput.magnitude >= _flickStickTriggerMagnitude)
             {
                 _flickedStick = true;
                 return true;
             }
-            else if(_flickedStick && networkDirection.magnitude <= _flickStickResetMagnitude)
+            else if(_flickedStick && aimInput.magnitude <= _flickStickResetMagnitude)
             {
                 _flickedStick = false;
             }
 
-            if(_flickedStick || networkDirection.magnitude <= _flickStickResetMagnitude)
+            if(_flickedStick || aimInput.magnitude <= _flickStickResetMagnitude)
             {
                 _shurikenAimVisual.gameObject.SetActive(false);
                 _shurikenAimCurrentDelay = 0f;

@@ -31,10 +31,10 @@ public class ShurikenPickup : PickupBase
     private void OnShurikenPickup(Collider2D other)
     {
         // Parent lookup lets a child collider of the player collect it.
-        var playerCombatAction = other.GetComponentInParent<PlayerCombatController>();
-        if (playerCombatAction != null)
+        var playerCombatController = other.GetComponentInParent<PlayerCombatController>();
+        if (playerCombatController != null)
         {
-            playerCombatAction.AddShuriken(_shurikenAmount);
+            playerCombatController.AddShuriken(_shurikenAmount);
         }
     }
 }
