@@ -140,8 +140,7 @@ public class GameManager : MonoBehaviour
 
     public float? GetLevelPB(string levelName)
     {
-        float pb = 0f;
-        return levelPBs.TryGetValue(levelName, out pb) ? pb : null;
+        return levelPBs.TryGetValue(levelName, out float pb) ? pb : null;
     }
 
     /// <summary>

@@ -100,9 +100,7 @@ public class LevelObjectives : MonoBehaviour
 
     private List<IObjective> FindAllObjectives()
     {
-        var components = GetComponentsInChildren<IObjective>();
-        var objectives = components.ToList();
-        return objectives;
+        return GetComponentsInChildren<IObjective>().ToList();
     }
 
     public List<IObjective> GetLoadedObjectives() =>

@@ -226,10 +226,7 @@ public class PlayerCombatController : MonoBehaviour
 
     private void Attack()
     {
-        var attackPosition = _attackPoint.position;
-        var attackRadius = _attackRadius;
-
-        var hits = Physics2D.OverlapCircleAll(attackPosition, attackRadius, _enemyLayer);
+        var hits = Physics2D.OverlapCircleAll(_attackPoint.position, _attackRadius, _enemyLayer);
         foreach (var hit in hits)
         {
             //* Gameplay rule: do not hit one enemy multiple times

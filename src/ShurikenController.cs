@@ -40,8 +40,7 @@ public class ShurikenController : MonoBehaviour
 
     private void UpdatePosition()
     {
-        var computedPostition = Utils.ComputeEulerStep(transform.position, _speed * _direction, Time.deltaTime);
-        transform.position = computedPostition;
+        transform.position = Utils.ComputeEulerStep(transform.position, _speed * _direction, Time.deltaTime);
     }
 
     [Header("Audio")]

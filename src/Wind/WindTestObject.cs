@@ -38,7 +38,7 @@ namespace Wind
                 {
                     // Toggles the target between the two end points after each arrival, so the
                     // object keeps patrolling.
-                    _currentDestination = _currentDestination == _startPosition ? (Vector3?)destination.position : _startPosition;
+                    _currentDestination = _currentDestination == _startPosition ? destination.position : _startPosition;
                 }
             }
         }
