@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J21-J25: melee through animation events, block, shurikens, invincibility after a hit, pickups.
+    /// Melee through animation events, block, shurikens, invincibility after a hit, pickups.
     /// </summary>
     public class CombatTests : GameTest
     {

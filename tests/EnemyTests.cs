@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J27-J31: detection, the guard, the archer, the musketeer, marks and the placeholder target.
+    /// Detection, the guard, the archer, the musketeer, marks and the placeholder target.
     /// </summary>
     public class EnemyTests : GameTest
     {

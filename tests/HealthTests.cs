@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J26: the damage types, invincibility, healing and death.
+    /// The damage types, invincibility, healing and death.
     /// </summary>
     public class HealthTests : GameTest
     {

@@ -8,8 +8,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J7-J13: level start, objectives, level end, best times and medals, pause, death (by the kill
-    /// zone, J20) and the HUD.
+    /// Level start, objectives, level end, best times and medals, pause, death (by the kill zone)
+    /// and the HUD.
     /// </summary>
     public class LevelTests : GameTest
     {

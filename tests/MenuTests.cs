@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J1-J6: boot, the main menu, level selection, settings, view input and the currencies view.
+    /// Boot, the main menu, level selection, settings, view input and the currencies view.
     /// </summary>
     public class MenuTests : GameTest
     {

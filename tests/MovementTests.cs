@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J14-J19: running, jumping, falling, wall slides, floor slides and dashes.
+    /// Running, jumping, falling, wall slides, floor slides and dashes.
     /// </summary>
     public class MovementTests : GameTest
     {

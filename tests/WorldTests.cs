@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J32-J36: wind, parallax, sound, one-shot effects, cursor and pads.
+    /// Wind, parallax, sound, one-shot effects, cursor and pads.
     /// </summary>
     public class WorldTests : GameTest
     {
